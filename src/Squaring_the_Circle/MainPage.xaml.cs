@@ -59,6 +59,27 @@ namespace Squaring_the_Circle
 
         Boolean anim;
 
+        public MainPage()
+        {
+            InitializeComponent();
+
+            rand = new Random();
+            mute = false;
+
+            if (IsolatedStorageSettings.ApplicationSettings.Contains("mute"))
+            {
+                mute = (bool?)IsolatedStorageSettings.ApplicationSettings["mute"];
+
+                if (mute == true)
+                {
+                    MuteIcon.Visibility = Visibility.Collapsed;
+                    UnmuteIcon.Visibility = Visibility.Collapsed;
+                }
+            }
+
+            init();
+        }
+
         [System.Diagnostics.DebuggerNonUserCodeAttribute]
         public void InitializeComponent()
         {
@@ -67,7 +88,7 @@ namespace Squaring_the_Circle
                 return;
             }
             _contentLoaded = true;
-            Application.LoadComponent(this, new System.Uri("/SquaringTheCircle;component/MainPage.xaml", System.UriKind.Relative));
+            Application.LoadComponent(this, new System.Uri("/Squaring the Circle;component/MainPage.xaml", System.UriKind.Relative));
             this.RootGrid = ((Grid)(this.FindName("LayoutRoot")));
             this.BackgroundCanvas = ((Canvas)(this.FindName("MainCanvas")));
             this.PlayCanvas = ((Canvas)(this.FindName("canvasMask")));
@@ -690,7 +711,7 @@ namespace Squaring_the_Circle
             {
                 ((Action)(() =>
                 {
-                    string file_name = String.Format("/Squaring_the_Circle;component/{0}", fn);
+                    string file_name = String.Format("/Squaring the Circle;component/{0}", fn);
                     StreamResourceInfo r = Application.GetResourceStream(new Uri(file_name, UriKind.Relative));
 
                     MediaElement me = new MediaElement();
