@@ -542,7 +542,7 @@ namespace Squaring_the_Circle
             WebClient wc = new WebClient();
 
             Uri address = new Uri("http://games1.bravalor.com/mobile.php", UriKind.Absolute);
-            string datasent = string.Format("name={0}&score={1}&pi={2}&stz=offline&type=new", ScoreRun.Text, UserNameBox.Text, score.ToString(CultureInfo.InvariantCulture));
+            string datasent = string.Format("name={0}&score={1}&pi={2}&stz=offline&type=new", UserNameBox.Text, ScoreRun.Text, score.ToString(CultureInfo.InvariantCulture));
 
             wc.Headers["Content-Type"] = "application/x-www-form-urlencoded";
             wc.UploadStringAsync(address, datasent);

@@ -36,6 +36,11 @@ namespace Squaring_the_Circle.Tests
             return port;
         }
 
+        public static ScoreServer.ScoreServer Serve()
+        {
+            return new ScoreServer.ScoreServer(Begin());
+        }
+
         public static MainPage NewPage()
         {
             Begin();
@@ -87,6 +92,15 @@ namespace Squaring_the_Circle.Tests
             play.RaiseMouse(MouseEvent.LeftButtonDown, new Point(5, 5));
             play.RaiseMouse(MouseEvent.LeftButtonUp, new Point(5, 5));
             return RunUntil(() => Find<Grid>(page, "LayoutRoot").Children.OfType<MediaElement>().Any(), 0.5);
+        }
+
+        public static string Post(string page, string form)
+        {
+            using (WebClient wc = new WebClient())
+            {
+                wc.Headers["Content-Type"] = "application/x-www-form-urlencoded";
+                return wc.UploadString("http://games1.bravalor.com/" + page, form);
+            }
         }
     }
 }
