@@ -369,6 +369,11 @@ namespace Squaring_the_Circle
             {
                 res.Clear();
 
+                if (e.Error != null)
+                {
+                    return;
+                }
+
                 string result = e.Result;
 
                 string[] lines = result.Split('&');
@@ -420,6 +425,11 @@ namespace Squaring_the_Circle
 
             wc.UploadStringCompleted += (s, e) =>
             {
+                if (e.Error != null)
+                {
+                    return;
+                }
+
                 string result = e.Result;
 
                 string[] lines = result.Split('&');
@@ -588,6 +598,7 @@ namespace Squaring_the_Circle
 
             score = 0;
             pi_total = 0;
+            hits = 0;
 
             AttemptsText.Text = "TIMES LEFT: " + (5 - hits).ToString();
 
@@ -762,6 +773,11 @@ namespace Squaring_the_Circle
 
         static void ShowHighResultCallback(Object s, UploadStringCompletedEventArgs ee)
         {
+            if (ee.Error != null)
+            {
+                return;
+            }
+
             String result = ee.Result;
         }
     }

@@ -83,16 +83,18 @@ namespace Squaring_the_Circle.Tests
         }
 
         [Fact]
-        public void HomeGoesBackToTheHomeScreenAndStartsNoSquare()
+        public void HomeGoesBackToTheHomeScreenStartsNoSquareAndResetsTheTries()
         {
             MainPage page = Game.NewPage();
             Game.Play(page);
+            Game.Try(page, 2.5);
             Canvas play = Game.Find<Canvas>(page, "canvasMask");
             Game.Find<Canvas>(page, "HighResultCanvas").Children[0].RaiseMouse(MouseEvent.LeftButtonDown, new Point(5, 5));
 
             Assert.Equal(Visibility.Visible, Game.Find<Canvas>(page, "canvas1").Visibility);
             Assert.Equal(Visibility.Collapsed, play.Visibility);
             Assert.All(play.Children.OfType<Path>(), square => Assert.Equal(Visibility.Collapsed, square.Visibility));
+            Assert.Equal("TIMES LEFT: 5", Game.Find<TextBlock>(page, "tbScore").Text);
         }
 
         [Fact]
@@ -158,8 +160,7 @@ namespace Squaring_the_Circle.Tests
             Game.Begin();
             App app = new App();
             app.RaiseStartup();
-            // With no score server, reading the high scores fails in the request's completion, on the queue.
-            Game.ShowMenu((MainPage)app.RootVisual, 1).RaiseMouse(MouseEvent.LeftButtonDown, new Point(5, 5));
+            Game.Queue.BeginInvoke(() => throw new InvalidOperationException("on the queue"));
 
             Assert.True(Game.RunUntil(() => HtmlPage.Window.Scripts.Count > 0));
             Assert.StartsWith("throw new Error(\"Unhandled Error in Silverlight Application ", HtmlPage.Window.Scripts[0]);

@@ -72,6 +72,21 @@ namespace Squaring_the_Circle.Tests
         }
 
         [Fact]
+        public void WithNoServerSubmitHighScoresAndPlayAgainReportNoError()
+        {
+            MainPage page = Game.NewPage();
+            Game.Find<Grid>(page, "canvasFinalInfo").Visibility = Visibility.Visible;
+            Game.Find<Button>(page, "btn_Submit").RaiseClick();
+            Game.ShowMenu(page, 1).RaiseMouse(MouseEvent.LeftButtonDown, new Point(5, 5));
+            Game.ShowMenu(page, 0).RaiseMouse(MouseEvent.LeftButtonDown, new Point(5, 5));
+
+            Assert.True(Game.RunUntil(() => Game.Queue.PendingOperations == 0, 10));
+            Game.RunUntil(() => false, 0.1);
+            Assert.Empty(HtmlPage.Window.Scripts);
+            Assert.Empty(Game.Find<DataGrid>(page, "HightResultList").ItemsSource.Cast<Data>());
+        }
+
+        [Fact]
         public void StartWithTheServerRunningIsRefusedTheSiteLockCheck()
         {
             using ScoreServer.ScoreServer server = Game.Serve();
