@@ -35,16 +35,16 @@ namespace Squaring_the_Circle
         internal Canvas HomeScreen;
         internal Balloon InfoBalloon;
         internal Rectangle FrameRectangle;
-        internal ScaleTransform PathScale;
+        internal ScaleTransform ScaleToFitWindow;
         internal Grid ResultPanel;
         internal Run ScoreRun;
         internal Run PiRun;
         internal TextBox UserNameBox;
-        internal Button StartGameButton;
-        internal Button ShowResultsButton;
+        internal Button SubmitButton;
+        internal Button NoSubmitButton;
         internal Grid HighScorePanel;
         internal DataGrid HighResultsGrid;
-        internal Button MoreGamesButton;
+        internal Button ContinueToGameButton;
         internal Grid ContinuePanel;
 
         private bool _contentLoaded;
@@ -101,16 +101,16 @@ namespace Squaring_the_Circle
             this.HomeScreen = ((Canvas)(this.FindName("canvas1")));
             this.InfoBalloon = ((Balloon)(this.FindName("hintBalloon")));
             this.FrameRectangle = ((System.Windows.Shapes.Rectangle)(this.FindName("rectHintTools")));
-            this.PathScale = ((System.Windows.Media.ScaleTransform)(this.FindName("scaleToFitWin")));
+            this.ScaleToFitWindow = ((System.Windows.Media.ScaleTransform)(this.FindName("scaleToFitWin")));
             this.ResultPanel = ((Grid)(this.FindName("canvasFinalInfo")));
             this.ScoreRun = ((System.Windows.Documents.Run)(this.FindName("tbScore2")));
             this.PiRun = ((System.Windows.Documents.Run)(this.FindName("tbScore3")));
             this.UserNameBox = ((System.Windows.Controls.TextBox)(this.FindName("tb_UserName")));
-            this.StartGameButton = ((System.Windows.Controls.Button)(this.FindName("btn_Submit")));
-            this.ShowResultsButton = ((System.Windows.Controls.Button)(this.FindName("btn_NoSubmit")));
+            this.SubmitButton = ((System.Windows.Controls.Button)(this.FindName("btn_Submit")));
+            this.NoSubmitButton = ((System.Windows.Controls.Button)(this.FindName("btn_NoSubmit")));
             this.HighScorePanel = ((Grid)(this.FindName("canvasHighResult")));
             this.HighResultsGrid = ((System.Windows.Controls.DataGrid)(this.FindName("HightResultList")));
-            this.MoreGamesButton = ((System.Windows.Controls.Button)(this.FindName("btn_ContinueToGame")));
+            this.ContinueToGameButton = ((System.Windows.Controls.Button)(this.FindName("btn_ContinueToGame")));
             this.ContinuePanel = ((Grid)(this.FindName("canvasMain")));
         }
 
