@@ -114,7 +114,7 @@ namespace Squaring_the_Circle
             this.ContinuePanel = ((Grid)(this.FindName("canvasMain")));
         }
 
-        private void draw2()
+        private void DrawCircle()
         {
             double x, y;
             x = 100 + rand.NextDouble() * 200;
@@ -133,7 +133,7 @@ namespace Squaring_the_Circle
             PlayCanvas.Children.Add(circle);
         }
 
-        private void draw1()
+        private void DrawSquare()
         {
             pathNewRect = new System.Windows.Shapes.Path();
             pathNewRect.StrokeStartLineCap = PenLineCap.Round;
@@ -170,7 +170,7 @@ namespace Squaring_the_Circle
                 if (anim == false)
                 {
 
-                    ShowFallData1("Audio/SquareBreath.mp3", TimeSpan.FromSeconds(200));
+                    PlaySound("Audio/SquareBreath.mp3", TimeSpan.FromSeconds(200));
                     PlayCanvas.CaptureMouse();
                     paint = true;
                     pathNewRect.Visibility = Visibility.Visible;
@@ -190,9 +190,9 @@ namespace Squaring_the_Circle
                     (fig.Segments[2] as ArcSegment).Point = new Point(mPos.X, mPos.Y);
                     (fig.Segments[3] as ArcSegment).Point = new Point(mPos.X, mPos.Y);
 
-                    for (int pi = 0; pi < 4; pi++)
+                    for (int k = 0; k < 4; k++)
                     {
-                        (fig.Segments[pi] as ArcSegment).Size = new Size(0, 0);
+                        (fig.Segments[k] as ArcSegment).Size = new Size(0, 0);
                     }
                 }
             }
@@ -223,15 +223,15 @@ namespace Squaring_the_Circle
 
                 pi = (pi > PI2) ? PI2 : pi;
 
-                ShowFallData1("Audio/CircleBreath.mp3", TimeSpan.Zero);
+                PlaySound("Audio/CircleBreath.mp3", TimeSpan.Zero);
 
-                double r0, r1, cos, R;
+                double tryScore, r1, remaining, R;
                 Storyboard sb;
 
-                r0 = Angle2Sqr(pi);
+                tryScore = Angle2Sqr(pi);
 
-                pi_total = pi_total + r0;
-                score = score + pi;
+                scoreTotal = scoreTotal + tryScore;
+                piTotal = piTotal + pi;
 
                 r1 = Math.Sqrt((a * a + b * b) / Math.PI);
 
@@ -256,8 +256,8 @@ namespace Squaring_the_Circle
 
                 squareX0 = (double)pathNewRect.GetValue(Canvas.LeftProperty);
                 squareY0 = (double)pathNewRect.GetValue(Canvas.TopProperty);
-                squareX = fixBeg_End().X * scale;
-                squareY = fixBeg_End().Y * scale;
+                squareX = SquareCenter().X * scale;
+                squareY = SquareCenter().Y * scale;
 
                 circleX = (double)circle.GetValue(Canvas.LeftProperty) + circle.Width / 2;
                 circleY = (double)circle.GetValue(Canvas.TopProperty) + circle.Height / 2;
@@ -271,17 +271,17 @@ namespace Squaring_the_Circle
                     DateTime now = DateTime.Now;
                     if ((now - startTime).TotalMilliseconds < 1100)
                     {
-                        cos = (now - startTime).TotalMilliseconds / 1100;
-                        cos = 1 - cos;
+                        remaining = (now - startTime).TotalMilliseconds / 1100;
+                        remaining = 1 - remaining;
 
                         for (int k = 0; k < 4; k++)
                         {
-                            (fig.Segments[k] as ArcSegment).Size = new Size(r + Math.Pow(cos, 4) * deltaRadius, r + Math.Pow(cos, 4) * deltaRadius);
+                            (fig.Segments[k] as ArcSegment).Size = new Size(r + Math.Pow(remaining, 4) * deltaRadius, r + Math.Pow(remaining, 4) * deltaRadius);
                         }
 
-                        pathNewRect.RenderTransform = new ScaleTransform() { ScaleX = (1 + (scale - 1) * (1 - cos)), ScaleY = (1 + (scale - 1) * (1 - cos)) };
-                        pathNewRect.SetValue(Canvas.LeftProperty, ((circleX - squareX) * (1 - cos) + squareX0 * cos));
-                        pathNewRect.SetValue(Canvas.TopProperty, ((circleY - squareY) * (1 - cos) + squareY0 * cos));
+                        pathNewRect.RenderTransform = new ScaleTransform() { ScaleX = (1 + (scale - 1) * (1 - remaining)), ScaleY = (1 + (scale - 1) * (1 - remaining)) };
+                        pathNewRect.SetValue(Canvas.LeftProperty, ((circleX - squareX) * (1 - remaining) + squareX0 * remaining));
+                        pathNewRect.SetValue(Canvas.TopProperty, ((circleY - squareY) * (1 - remaining) + squareY0 * remaining));
 
                         sb.Begin();
                         return;
@@ -333,23 +333,23 @@ namespace Squaring_the_Circle
 
                     if (hits >= 5)
                     {
-                        pi_total /= 5;
-                        score /= 5;
-                        score = Sqr2Angle(pi_total, score > Math.PI);
+                        scoreTotal /= 5;
+                        piTotal /= 5;
+                        piTotal = Sqr2Angle(scoreTotal, piTotal > Math.PI);
 
-                        ShowFallData1("Audio/end.mp3", TimeSpan.Zero);
+                        PlaySound("Audio/end.mp3", TimeSpan.Zero);
                         ResultPanel.Visibility = Visibility.Visible;
-                        ScoreRun.Text = Math.Round(pi_total).ToString(CultureInfo.InvariantCulture);
-                        PiRun.Text = score.ToString(CultureInfo.InvariantCulture);
+                        ScoreRun.Text = Math.Round(scoreTotal).ToString(CultureInfo.InvariantCulture);
+                        PiRun.Text = piTotal.ToString(CultureInfo.InvariantCulture);
                         hits = 0;
 
                         anim = false;
                         return;
                     }
 
-                    ShowFallData1("Audio/bell.mp3", TimeSpan.Zero);
-                    draw1();
-                    draw2();
+                    PlaySound("Audio/bell.mp3", TimeSpan.Zero);
+                    DrawSquare();
+                    DrawCircle();
                     anim = false;
                 };
 
@@ -382,12 +382,12 @@ namespace Squaring_the_Circle
 
                 for (int li = 0; li < lines.Length - 1; li += 4)
                 {
-                    string[] sublines0 = lines[li].Split('=');
-                    string[] sublines1 = lines[li + 1].Split('=');
-                    string[] sublines2 = lines[li + 2].Split('=');
-                    string[] sublines3 = lines[li + 3].Split('=');
+                    string[] nameField = lines[li].Split('=');
+                    string[] scoreField = lines[li + 1].Split('=');
+                    string[] timeField = lines[li + 2].Split('=');
+                    string[] piField = lines[li + 3].Split('=');
 
-                    Int32 seconds = Convert.ToInt32(sublines2[1]);
+                    Int32 seconds = Convert.ToInt32(timeField[1]);
                     DateTime dtDateTime = new DateTime(1970, 01, 01, 0, 0, 0, DateTimeKind.Utc);
                     dtDateTime = dtDateTime.AddSeconds(seconds);
                     dtDateTime = dtDateTime.ToLocalTime();
@@ -400,10 +400,10 @@ namespace Squaring_the_Circle
                     res.Add(new Data()
                     {
                         Place = (li / 4 + 1).ToString(),
-                        Name = sublines0[1],
-                        Score = sublines1[1],
-                        Pi = sublines3[1],
-                        Time = (sublines3[1] == 3.1418.ToString(CultureInfo.InvariantCulture)) && (sublines0[1] == "1Slaphead") ? "Illuminati" : dtDateTime.ToShortDateString() + " at " + dtDateTime.ToShortTimeString(),
+                        Name = nameField[1],
+                        Score = scoreField[1],
+                        Pi = piField[1],
+                        Time = (piField[1] == 3.1418.ToString(CultureInfo.InvariantCulture)) && (nameField[1] == "1Slaphead") ? "Illuminati" : dtDateTime.ToShortDateString() + " at " + dtDateTime.ToShortTimeString(),
                     });
                 }
             };
@@ -438,12 +438,12 @@ namespace Squaring_the_Circle
 
                 for (int li = 0; li < lines.Length - 1; li += 4)
                 {
-                    string[] sublines0 = lines[li].Split('=');
-                    string[] sublines1 = lines[li + 1].Split('=');
-                    string[] sublines2 = lines[li + 2].Split('=');
-                    string[] sublines3 = lines[li + 3].Split('=');
+                    string[] nameField = lines[li].Split('=');
+                    string[] scoreField = lines[li + 1].Split('=');
+                    string[] timeField = lines[li + 2].Split('=');
+                    string[] piField = lines[li + 3].Split('=');
 
-                    Int32 seconds = Convert.ToInt32(sublines2[1]);
+                    Int32 seconds = Convert.ToInt32(timeField[1]);
                     DateTime dtDateTime = new DateTime(1970, 01, 01, 0, 0, 0, DateTimeKind.Utc);
                     dtDateTime = dtDateTime.AddSeconds(seconds);
                     dtDateTime = dtDateTime.ToLocalTime();
@@ -454,10 +454,10 @@ namespace Squaring_the_Circle
                     res.Add(new Data()
                     {
                         Place = (li / 4 + 1).ToString(),
-                        Name = sublines0[1],
-                        Score = sublines1[1],
-                        Pi = sublines3[1],
-                        Time = (sublines3[1] == 3.1418.ToString(CultureInfo.InvariantCulture)) && (sublines0[1] == "1Slaphead") ? "Illuminati" : dtDateTime.ToShortDateString() + " at " + dtDateTime.ToShortTimeString(),
+                        Name = nameField[1],
+                        Score = scoreField[1],
+                        Pi = piField[1],
+                        Time = (piField[1] == 3.1418.ToString(CultureInfo.InvariantCulture)) && (nameField[1] == "1Slaphead") ? "Illuminati" : dtDateTime.ToShortDateString() + " at " + dtDateTime.ToShortTimeString(),
                     });
                 }
 
@@ -488,7 +488,7 @@ namespace Squaring_the_Circle
             wc.UploadStringAsync(address, datasent);
         }
 
-        private Point fixBeg_End()
+        private Point SquareCenter()
         {
             Point res;
 
@@ -552,7 +552,7 @@ namespace Squaring_the_Circle
             WebClient wc = new WebClient();
 
             Uri address = new Uri("http://games1.bravalor.com/mobile.php", UriKind.Absolute);
-            string datasent = string.Format("name={0}&score={1}&pi={2}&stz=offline&type=new", UserNameBox.Text, ScoreRun.Text, score.ToString(CultureInfo.InvariantCulture));
+            string datasent = string.Format("name={0}&score={1}&pi={2}&stz=offline&type=new", UserNameBox.Text, ScoreRun.Text, piTotal.ToString(CultureInfo.InvariantCulture));
 
             wc.Headers["Content-Type"] = "application/x-www-form-urlencoded";
             wc.UploadStringAsync(address, datasent);
@@ -596,14 +596,14 @@ namespace Squaring_the_Circle
                 PlayCanvas.Children.Remove(o);
             }
 
-            score = 0;
-            pi_total = 0;
+            piTotal = 0;
+            scoreTotal = 0;
             hits = 0;
 
             AttemptsText.Text = "TIMES LEFT: " + (5 - hits).ToString();
 
-            draw2();
-            draw1();
+            DrawCircle();
+            DrawSquare();
 
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -709,9 +709,9 @@ namespace Squaring_the_Circle
 
         int curNum;
         bool? mute;
-        double score;
+        double piTotal;
 
-        private void ShowFallData1(string fn, TimeSpan ts)
+        private void PlaySound(string fn, TimeSpan ts)
         {
             if (mute == true)
             {
@@ -745,7 +745,7 @@ namespace Squaring_the_Circle
             }));
         }
 
-        double pi_total = 0;
+        double scoreTotal = 0;
 
         private double Angle2Sqr(double a)
         {
