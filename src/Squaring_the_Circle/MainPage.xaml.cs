@@ -116,13 +116,11 @@ namespace Squaring_the_Circle
 
         private void DrawCircle()
         {
-            double x, y;
-            x = 100 + rand.NextDouble() * 200;
-            y = x;
+            double diameter = 100 + rand.NextDouble() * 200;
 
             circle = new Ellipse();
-            circle.Width = x;
-            circle.Height = y;
+            circle.Width = diameter;
+            circle.Height = diameter;
             circle.Fill = new SolidColorBrush(Colors.Yellow);
             circle.Opacity = 0.3;
 
@@ -310,7 +308,7 @@ namespace Squaring_the_Circle
 
                     t.SetValue(Canvas.TopProperty, (double)circle.GetValue(Canvas.TopProperty) + circle.Height / 2);
                     t.Foreground = new SolidColorBrush(Colors.White);
-                    t.Opacity = 0.5f;
+                    t.Opacity = 0.5;
 
                     DoubleAnimation a1 = new DoubleAnimation();
                     a1.From = 0.7; a1.To = 0.3; a1.Duration = TimeSpan.FromSeconds(2);
@@ -490,8 +488,6 @@ namespace Squaring_the_Circle
 
         private Point SquareCenter()
         {
-            Point res;
-
             PathFigure fig = (pathNewRect.Data as PathGeometry).Figures[0];
 
             double x0, y0, x1, y1;
@@ -505,8 +501,7 @@ namespace Squaring_the_Circle
             centerX = (x0 + x1) / 2;
             centerY = (y0 + y1) / 2;
 
-            res = new Point(centerX, centerY);
-            return res;
+            return new Point(centerX, centerY);
         }
 
         private void LayoutRoot_MouseMove(object sender, MouseEventArgs e)
@@ -613,7 +608,7 @@ namespace Squaring_the_Circle
 
         private static void ShowHighResult()
         {
-            WebClient wc = new System.Net.WebClient();
+            WebClient wc = new WebClient();
 
             Uri address = new Uri("http://games1.bravalor.com/mobile2.php?type=best", UriKind.Absolute);
             string datasent = "type=best";
@@ -642,8 +637,6 @@ namespace Squaring_the_Circle
             System.Windows.Shapes.Path shape = parent.Children[0] as System.Windows.Shapes.Path;
             shape.Stroke = new SolidColorBrush(Colors.White);
             shape.StrokeThickness = 2;
-
-            return;
         }
 
         private void Path_MouseLeave(object sender, MouseEventArgs e)
@@ -651,8 +644,6 @@ namespace Squaring_the_Circle
             Grid parent = sender as Grid;
             System.Windows.Shapes.Path shape = parent.Children[0] as System.Windows.Shapes.Path;
             shape.Stroke = null;
-
-            return;
         }
 
         private void HighResultButton_MouseLeftButtonDown(object sender, RoutedEventArgs e)
@@ -720,28 +711,24 @@ namespace Squaring_the_Circle
 
             this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
-                ((Action)(() =>
+                string file_name = String.Format("/Squaring the Circle;component/{0}", fn);
+                StreamResourceInfo r = Application.GetResourceStream(new Uri(file_name, UriKind.Relative));
+
+                MediaElement me = new MediaElement();
+
+                me.MediaOpened += delegate(object sender, RoutedEventArgs args)
                 {
-                    string file_name = String.Format("/Squaring the Circle;component/{0}", fn);
-                    StreamResourceInfo r = Application.GetResourceStream(new Uri(file_name, UriKind.Relative));
-
-                    MediaElement me = new MediaElement();
-
-                    me.MediaOpened += (RoutedEventHandler)delegate(object sender, RoutedEventArgs args)
+                    me.MediaEnded += (s, a) =>
                     {
-                        me.MediaEnded += new RoutedEventHandler((object s, RoutedEventArgs a) =>
-                        {
-                            this.RootGrid.Children.Remove(me);
-                            me = null;
-                        });
-
-                        me.Position = ts;
-                        this.RootGrid.Children.Add(me);
-                        me.Play();
+                        this.RootGrid.Children.Remove(me);
+                        me = null;
                     };
-                    me.SetSource(r.Stream);
 
-                }))();
+                    me.Position = ts;
+                    this.RootGrid.Children.Add(me);
+                    me.Play();
+                };
+                me.SetSource(r.Stream);
             }));
         }
 
@@ -750,7 +737,7 @@ namespace Squaring_the_Circle
         private double Angle2Sqr(double a)
         {
             double absOfDelta = Math.Abs(a - Math.PI);
-            double percentOfDelta = 1.0 - absOfDelta / 3.1415926535897932;
+            double percentOfDelta = 1.0 - absOfDelta / Math.PI;
 
             return 1.0E9 * (percentOfDelta * percentOfDelta);
         }
