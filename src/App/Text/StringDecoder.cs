@@ -14,12 +14,9 @@ namespace App.Text
 
         private static string Decrypt(int index, int id, string encrypted)
         {
-            int length;
-            char[] chars = new char[length = encrypted.Length];
-            var keyChars = key;
-            var keyLength = keyChars.Length;
-            for (var i = 0; i < length; ++i)
-                chars[i] = (char)(encrypted[i] ^ keyChars[(i + id) % keyLength]);
+            char[] chars = new char[encrypted.Length];
+            for (var i = 0; i < chars.Length; ++i)
+                chars[i] = (char)(encrypted[i] ^ key[(i + id) % key.Length]);
             return new string(chars);
         }
 
@@ -36,11 +33,9 @@ namespace App.Text
             bytes[5] = byte.Parse(token.Substring(10, 2), System.Globalization.NumberStyles.HexNumber);
             bytes[6] = byte.Parse(token.Substring(12, 2), System.Globalization.NumberStyles.HexNumber);
             bytes[7] = byte.Parse(token.Substring(14, 2), System.Globalization.NumberStyles.HexNumber);
-            var tokenBytes = bytes;
-            int length;
-            char[] chars = new char[length = tokenBytes.Length];
-            for (var i = 0; i < length; ++i)
-                chars[i] = (char)(tokenBytes[i] ^ tokenBytes[i] << 4);
+            char[] chars = new char[bytes.Length];
+            for (var i = 0; i < chars.Length; ++i)
+                chars[i] = (char)(bytes[i] ^ bytes[i] << 4);
             key = chars;
             cache = new string[60];
         }
